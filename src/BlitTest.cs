@@ -1,0 +1,7 @@
+using UnityEngine;
+
+// The screen effect on the camera. Game turns it off when the device shuts down; nothing else of
+// it is called.
+public class BlitTest : MonoBehaviour
+{
+}
