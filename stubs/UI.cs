@@ -81,6 +81,7 @@ namespace UnityEngine.SceneManagement
             active = loading;
             loading = null;
             builders[active]();
+            Engine.Awake();
         }
     }
 }

@@ -280,7 +280,7 @@ namespace UnityEngine
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
         internal static bool atEndOfFrame;
 
-        // One frame: Awake, then Start, once before a behaviour's first Update; Update; the
+        // One frame: Awake and Start, once before a behaviour's first Update; Update; the
         // coroutines; the end of the frame, after which destroyed objects go and a loaded scene comes.
         public static void Step(float deltaTime)
         {
@@ -288,12 +288,7 @@ namespace UnityEngine
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
             Input.NextFrame();
-            List<MonoBehaviour> behaviours = objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList();
-            foreach (MonoBehaviour behaviour in behaviours.Where(b => !b.awoken))
-            {
-                behaviour.awoken = true;
-                behaviour.Call("Awake");
-            }
+            List<MonoBehaviour> behaviours = Awake();
             foreach (MonoBehaviour behaviour in behaviours.Where(b => b.enabled && !b.started))
             {
                 behaviour.started = true;
@@ -309,6 +304,18 @@ namespace UnityEngine
             atEndOfFrame = false;
             Object.DestroyPending();
             SceneManagement.SceneManager.LoadPending();
+        }
+
+        // Awake runs once on each active behaviour, when its scene is loaded or before its Start.
+        internal static List<MonoBehaviour> Awake()
+        {
+            List<MonoBehaviour> behaviours = objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components.OfType<MonoBehaviour>()).ToList();
+            foreach (MonoBehaviour behaviour in behaviours.Where(b => !b.awoken))
+            {
+                behaviour.awoken = true;
+                behaviour.Call("Awake");
+            }
+            return behaviours;
         }
 
         static void RunCoroutines(bool endOfFrame)
