@@ -49,6 +49,20 @@ public class GameTests
         Frame();
     }
 
+    // Presses the key it names each frame until done.
+    static void PressUntil(System.Func<bool> done, System.Func<KeyCode> key)
+    {
+        Until(() =>
+        {
+            if (done())
+            {
+                return true;
+            }
+            Input.Press(key());
+            return false;
+        }, 5);
+    }
+
     static void Type(string text, KeyCode then)
     {
         Input.Type(text);
@@ -96,10 +110,7 @@ public class GameTests
     static void Fly(float height)
     {
         Tap(KeyCode.Space);
-        while (System.Math.Abs(game.task3Arrow.localPosition.y - height) > 10)
-        {
-            Tap(height > game.task3Arrow.localPosition.y ? KeyCode.UpArrow : KeyCode.DownArrow);
-        }
+        PressUntil(() => System.Math.Abs(game.task3Arrow.localPosition.y - height) <= 10, () => height > game.task3Arrow.localPosition.y ? KeyCode.UpArrow : KeyCode.DownArrow);
     }
 
     // Above or below the bird group that shows: each leaves a way round.
@@ -255,10 +266,7 @@ public class GameTests
     public void Task4ShotsRemoveShipsMissesBuzzAndALandedShipResetsTheWave()
     {
         ToTask4();
-        while (game.task4Player.position.x > -900)
-        {
-            Tap(KeyCode.LeftArrow);
-        }
+        PressUntil(() => game.task4Player.position.x <= -900, () => KeyCode.LeftArrow);
         int errors = Played(game.errorSound);
         Tap(KeyCode.UpArrow);
         Until(() => Played(game.errorSound) > errors, 1);
