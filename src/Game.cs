@@ -351,7 +351,7 @@ public class Game : MonoBehaviour
             }
         }
         // While Backspace is held, one character is deleted every 0.1 s. The timer only counts
-        // down while the key is held, so the first press deletes at once.
+        // down while the key is held and is cleared on release, so each press deletes at once.
         if (Input.GetKey(KeyCode.Backspace))
         {
             if (task1Input.Length > 0 && task1NextDeleteTime <= 0)
@@ -361,6 +361,10 @@ public class Game : MonoBehaviour
                 task1NextDeleteTime = 0.1f;
             }
             task1NextDeleteTime -= Time.deltaTime;
+        }
+        else
+        {
+            task1NextDeleteTime = 0;
         }
         if (Input.GetKeyDown(KeyCode.Space))
         {
@@ -457,6 +461,10 @@ public class Game : MonoBehaviour
                 task2NextDeleteTime = 0.1f;
             }
             task2NextDeleteTime -= Time.deltaTime;
+        }
+        else
+        {
+            task2NextDeleteTime = 0;
         }
         if (Input.GetKeyDown(KeyCode.Return))
         {
