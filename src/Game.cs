@@ -241,8 +241,7 @@ public class Game : MonoBehaviour
         introRoot.SetActive(true);
         // The intro text is taken from the scene. ShowText2 clears it and types it back one
         // character at a time with a key sound.
-        string startTask1Text = introText5.text;
-        yield return ShowText2(startTask1Text, introText5);
+        yield return ShowText2(introText5.text, introText5);
         introText3.SetActive(false);
         PlayGoodSound();
         yield return new WaitForSeconds(0.5f);
